@@ -1,0 +1,8 @@
+using UnityEngine;
+using DG.Tweening;
+
+public enum BattleMode
+{
+    LEVEL,
+    ENDLESS
+};
