@@ -97,7 +97,7 @@ public class UIBattle : MonoBehaviour
         FindCtrl();
         call = ShowMessage;
 
-        if (UserData.Instance.mode == GameMode.LEVEL && UserData.Instance.levelId > 40)
+        if (UserData.Instance.mode == BattleMode.LEVEL && UserData.Instance.levelId > 40)
         {
             bg.SetActive(false);
         }
@@ -294,7 +294,7 @@ public class UIBattle : MonoBehaviour
         CloseAllPanel();
         gamePanel.SetActive(true);
         BattleManager.Instance.Relive();
-        SetScore(0);
+        SetScore(BattleManager.Instance.score);
         SDK.FuHuo();
     }
 
@@ -322,7 +322,7 @@ public class UIBattle : MonoBehaviour
 
     private void SupplyClose()
     {
-        if (UserData.Instance.mode == GameMode.LEVEL)
+        if (UserData.Instance.mode == BattleMode.LEVEL)
         {
             ButtonMenu_Click();
         }
@@ -604,7 +604,7 @@ public class UIBattle : MonoBehaviour
     /// </summary>
     public void SetTitle()
     {
-        if (UserData.Instance.mode == GameMode.LEVEL)
+        if (UserData.Instance.mode == BattleMode.LEVEL)
         {
             LevelRow lev = TableManager.Instance.LevelTable.GetRow(UserData.Instance.levelId);
             gamePanelTitle1.text = lev.Name;
@@ -624,7 +624,7 @@ public class UIBattle : MonoBehaviour
     public void SetScore(int score)
     {
         string s = score.ToString();
-        if (UserData.Instance.mode == GameMode.LEVEL)
+        if (UserData.Instance.mode == BattleMode.LEVEL)
         {
             s = UserData.Instance.coins + string.Empty;
             gamePanelScoreName1.text = "剩余金币:";
@@ -787,7 +787,7 @@ public class UIBattle : MonoBehaviour
 
     public void ChangeCoinsShow()
     {
-        if (UserData.Instance.mode == GameMode.LEVEL)
+        if (UserData.Instance.mode == BattleMode.LEVEL)
         {
             if (BattleManager.Instance.levRow != null)
             {
