@@ -34,7 +34,7 @@ public static class Program
         Scenes.Server.Stop();
     }
 
-    static void Do(string line)
+    public static void Do(string line)
     {
         int sp = line.IndexOf(' ');
         string cmd = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
@@ -83,6 +83,7 @@ public static class Program
             case "show":
                 if (rest.Length == 0) Walk(Kids(null), "");
                 else if (Find(rest) == null) Console.WriteLine("not found: " + rest);
+                else if (!Find(rest).gameObject.activeInHierarchy) Console.WriteLine(rest + " (not active)");
                 else Walk(new[] { Find(rest) }, rest.Substring(0, rest.LastIndexOf('/') + 1), rest);
                 return;
             default:

@@ -100,7 +100,7 @@ public static class Scenes
         {
             CoinsContainer cc = Get<CoinsContainer>(c, p + "/ImageCoins:iC");
             cc.golds = new Image[5];
-            for (int i = 0; i < 5; i++) cc.golds[i] = Get<Image>(cc.transform, "Gold" + i + ":i");
+            for (int i = 0; i < 5; i++) cc.golds[4 - i] = Get<Image>(cc.transform, "Digit" + i + ":i");
         }
 
         // level board: 15 level buttons, each board a page of the ScrollView

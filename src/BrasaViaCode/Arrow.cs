@@ -3,8 +3,8 @@ using UnityEngine;
 public class Arrow : MonoBehaviour
 {
     public ArrowRow Data { get; set; }
-    public float lifeTime = 8f;
-    public float hitPower = 10f;
+    private const float lifeTime = 8f;
+    private const float hitPower = 10f;
 
     private Rigidbody2D rb;
     private bool flying = true;

@@ -3,8 +3,8 @@ using UnityEngine;
 public class EnemyRagdoll : Ragdoll
 {
     public LevelRow Level { get; set; }
-    public float shootAngle = 35f;
-    public float shootError = 0.08f;
+    private const float shootAngle = 35f;
+    private const float shootError = 0.25f;
 
     private float shootTimer;
 

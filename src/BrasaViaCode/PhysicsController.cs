@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PhysicsController : MonoBehaviour
 {
+    private List<Rigidbody2D> limbs = new List<Rigidbody2D>();
+
     public void EnablePhysic()
     {
         foreach (Animator a in GetComponentsInChildren<Animator>())
@@ -15,6 +18,15 @@ public class PhysicsController : MonoBehaviour
             if (rb.GetComponent<Arrow>()) continue;
             rb.transform.SetParent(ragdoll.transform, true);
             rb.bodyType = RigidbodyType2D.Dynamic;
+            limbs.Add(rb);
+        }
+    }
+
+    void FixedUpdate()
+    {
+        foreach (Rigidbody2D rb in limbs)
+        {
+            rb.velocity = new Vector2(rb.velocity.x * 0.95f, rb.velocity.y);
         }
     }
 }
