@@ -294,7 +294,7 @@ public class UIBattle : MonoBehaviour
         CloseAllPanel();
         gamePanel.SetActive(true);
         BattleManager.Instance.Relive();
-        SetScore(BattleManager.Instance.score);
+        SetScore(0);
         SDK.FuHuo();
     }
 
