@@ -76,9 +76,9 @@ public class LoginTests
         Assert.Contains("SDK TDEvent 0", Play.Log);
         Assert.Contains("SDK TDEvent 1", Play.Log);
         TuiSongManager.ins.shown.Clear();
-        GameObject over = new GameObject("LevelOverPanel");
-        over.SetActive(false);
-        over.AddComponent<PanelManager>();
+        SceneManager.LoadScene("Battle");
+        Engine.Run(0.5f);
+        GameObject over = Play.Go("Canvas/LevelOverPanel");
         for (int i = 0; i < 3; i++)
         {
             over.SetActive(true);
