@@ -97,28 +97,6 @@ public static class BattleScene
         return go;
     }
 
-    // a UI node at path under root (parents made on the way), "path:codes" adds t Text, i Image, b Button, p PanelManager
-    static GameObject UI(Transform root, string spec)
-    {
-        string[] s = spec.Split(':');
-        Transform t = root;
-        foreach (string n in s[0].Split('/'))
-        {
-            Transform k = t.Find(n);
-            if (!k)
-            {
-                k = new GameObject(n, typeof(RectTransform)).transform;
-                k.SetParent(t, false);
-            }
-            t = k;
-        }
-        foreach (char c in s.Length > 1 ? s[1] : "")
-        {
-            t.gameObject.AddComponent(c == 't' ? typeof(Text) : c == 'i' ? typeof(Image) : c == 'b' ? typeof(Button) : typeof(PanelManager));
-        }
-        return t.gameObject;
-    }
-
     static void Build()
     {
         GameObject cam = new GameObject("Main Camera", typeof(Camera));
@@ -149,7 +127,7 @@ public static class BattleScene
             "MessagePanel:i", "MessagePanel/TextTitle:t", "MessagePanel/ImageBackground:i", "MessagePanel/ButtonOK:ib"
         })
         {
-            UI(c, s);
+            Scenes.Node(c, s);
         }
         GameObject msg = c.Find("MessagePanel").gameObject;
         msg.transform.Find("ButtonOK").GetComponent<Button>().onClick.AddListener(() => msg.SetActive(false));
