@@ -93,12 +93,12 @@ public class MenuTests
         Assert.True(Play.Active("Canvas/ConfirmPanel"));
         Play.Do("click Canvas/ConfirmPanel/Confirm");
         Assert.Equal(50, UserData.Instance.coins);
-        Assert.Equal(1, UserData.Instance.heroId);
+        Assert.Equal(11, UserData.Instance.heroId);
         Assert.Equal(50, PlayerPrefs.GetInt("coins"));
 
         Play.Do("click " + Heroes + "HeroItem(Clone)/ButtonPrice", "click " + Heroes + "HeroItem(Clone)[1]/ButtonPrice");
         Assert.Equal(50, UserData.Instance.coins);
-        Assert.Equal(1, UserData.Instance.heroId);
+        Assert.Equal(11, UserData.Instance.heroId);
 
         Play.Do("click Canvas/HeroPanel/ButtonBack");
         Assert.True(Play.Active("Canvas/LevelPanel"));
@@ -109,7 +109,8 @@ public class MenuTests
     [Fact]
     public void ArrowsAreRefusedOrBought()
     {
-        Play.Menu("coins", 250);
+        // owning the hero of the first paid row does not give the arrow of the first paid row
+        Play.Menu("coins", 250, "items", TableManager.Instance.HeroTable.GetRows()[1].Id.ToString());
         Play.Do("click Canvas/MenuPanel/ButtonMode", "click Canvas/ModePanel/ButtonLevel", "click Canvas/LevelPanel/ButtonHero",
             "click Canvas/HeroPanel/ButtonArrow", "wait 1");
         Play.Do("click " + Arrows + "ArrowItem(Clone)[2]/ButtonPrice");
