@@ -146,10 +146,13 @@ public class MenuTests
     {
         Play.Menu("bestScore", 1000);
         Play.Do("click Canvas/MenuPanel/ButtonRank", "wait 2");
-        RankData me = UserData.Instance.myRankList[0];
-        Assert.Equal(me, UserData.Instance.rankList.Find(r => r.nickname == "我"));
         RankRow[] rows = TableManager.Instance.RankTable.GetRows();
-        Assert.True(rows[me.rank - 1].Score >= 1000 && rows[me.rank].Score < 1000);
+        int place = System.Array.FindIndex(rows, r => r.Score < 1000) + 1;
+        UIRankItem[] shown = Play.Go("Canvas/RankPanel/Scroll View/Viewport/Content").GetComponentsInChildren<UIRankItem>();
+        Assert.Equal("1", shown[0].transform.Find("TextRank").GetComponent<Text>().text);
+        Assert.Equal("我", shown[place - 1].transform.Find("TextUID").GetComponent<Text>().text);
+        Assert.Equal(place.ToString(), shown[place - 1].transform.Find("TextRank").GetComponent<Text>().text);
+        Assert.Equal(place.ToString(), Play.Text("Canvas/RankPanel/MyRank/Rank"));
         Assert.Equal("1000", Play.Text("Canvas/RankPanel/MyRank/TextScore"));
         Play.Do("click Canvas/RankPanel/MyRank/Bg", "wait 2");
         Assert.Single(Play.Go("Canvas/RankPanel/Scroll View/Viewport/Content").GetComponentsInChildren<UIRankItem>());

@@ -563,14 +563,14 @@ public class UIStart : MonoBehaviour
             if (mine > score && UserData.Instance.myRankList.Count == 0)
             {
                 RankData data=new RankData();
-                data.SetValue(i, i, UserData.Instance.bestScore, "我");
+                data.SetValue(i, i + 1, UserData.Instance.bestScore, "我");
                 UserData.Instance.rankList.Add(data);
                 UserData.Instance.myRankList.Add(data);
             }
             else
             {
                 RankData data2=new RankData();
-                data2.SetValue(i,i, rows[i].Score, rows[i].Name);
+                data2.SetValue(i,i + 1, rows[i].Score, rows[i].Name);
                 UserData.Instance.rankList.Add(data2);
             }
         }
