@@ -54,7 +54,7 @@ public class Utility
         form.AddField("nickname", ld.nickname);
         form.AddField("encode", ld.enCode);
         form.AddField("timestamp", ld.timeStamp);
-        WWW www = new WWW(postURL + "login", form);
+        using WWW www = new WWW(postURL + "login", form);
         yield return www;
 
         LoginResult result = null;

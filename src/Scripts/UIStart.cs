@@ -567,12 +567,9 @@ public class UIStart : MonoBehaviour
                 UserData.Instance.rankList.Add(data);
                 UserData.Instance.myRankList.Add(data);
             }
-            else
-            {
-                RankData data2=new RankData();
-                data2.SetValue(i,i + 1, rows[i].Score, rows[i].Name);
-                UserData.Instance.rankList.Add(data2);
-            }
+            RankData data2=new RankData();
+            data2.SetValue(i,UserData.Instance.rankList.Count + 1, rows[i].Score, rows[i].Name);
+            UserData.Instance.rankList.Add(data2);
         }
 
         CloseAllPanel();
