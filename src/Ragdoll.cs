@@ -30,7 +30,7 @@ public class Ragdoll : MonoBehaviour
     protected Transform bowString2;
     private Vector3 bowString1Position;
     private Vector3 bowString2Position;
-    private Vector3 nowString1Rotation;
+    private Vector3 bowString1Rotation;
     private Vector3 bowString2Rotation;
     private Vector3 bowString1Scale;
     private Vector3 bowString2Scale;
@@ -77,7 +77,7 @@ public class Ragdoll : MonoBehaviour
         bowString2 = bowTFM.Find("bowString2");
         bowString1Position = bowString1.localPosition;
         bowString2Position = bowString2.localPosition;
-        nowString1Rotation = bowString1.localEulerAngles;
+        bowString1Rotation = bowString1.localEulerAngles;
         bowString2Rotation = bowString2.localEulerAngles;
         bowString1Scale = bowString1.localScale;
         bowString2Scale = bowString2.localScale;
@@ -398,7 +398,7 @@ public class Ragdoll : MonoBehaviour
     {
         bowString1.localPosition = bowString1Position;
         bowString2.localPosition = bowString2Position;
-        bowString1.localEulerAngles = nowString1Rotation;
+        bowString1.localEulerAngles = bowString1Rotation;
         bowString2.localEulerAngles = bowString2Rotation;
         bowString1.localScale = bowString1Scale;
         bowString2.localScale = bowString2Scale;
