@@ -266,7 +266,7 @@ public class UIStart : MonoBehaviour
 		m_nickNameIF = tm.Find ("NickNamePanel/InputField").GetComponent<InputField> ();
 		ShowNickName ();
 
-        if(UserData.Instance.maxLevel>10)
+        if(UserData.Instance.maxLevel>endlessLimit)
         {
             endlessLockObject.SetActive(false);
         }
@@ -363,7 +363,7 @@ public class UIStart : MonoBehaviour
 
 	void ButtonEndless_Click()
 	{
-        if (UserData.Instance.maxLevel > 10)
+        if (UserData.Instance.maxLevel > endlessLimit)
         {
             CloseAllPanel();
             heroPanel.SetActive(true);
@@ -1310,11 +1310,11 @@ public class UIStart : MonoBehaviour
         }
         else
         {
-            StartCoroutine(ReadForPostHero(item));
+            StartCoroutine(ReadyForPostHero(item));
         }
     }
 
-    IEnumerator ReadForPostHero(UIHeroItem item)
+    IEnumerator ReadyForPostHero(UIHeroItem item)
     {       
         item.heroBtn.interactable = false;        
         Utility.CheckTimeStamp();
@@ -1492,11 +1492,11 @@ public class UIStart : MonoBehaviour
         }
         else
         {
-            StartCoroutine(ReadForPostArrow(item));
+            StartCoroutine(ReadyForPostArrow(item));
         }
     }
 
-    IEnumerator ReadForPostArrow(UIArrowItem item)
+    IEnumerator ReadyForPostArrow(UIArrowItem item)
     {
         item.arrowBtn.interactable = false;        
         Utility.CheckTimeStamp();
@@ -1655,8 +1655,7 @@ public class UIStart : MonoBehaviour
         var data = System.Text.Encoding.Default.GetBytes(name);
         string base64 = Convert.ToBase64String(data);
         form.AddField("username", base64);
-        string URL = nickNameURL;
-        WWW www = new WWW(URL, form);
+        WWW www = new WWW(nickNameURL, form);
 
         yield return www;
 
