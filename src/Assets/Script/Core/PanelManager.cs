@@ -19,8 +19,8 @@ public class PanelManager : MonoBehaviour
                 if (Random.value < 0.15f)
                 {
                     Debug.Log("11");
-                    float shareType = Random.Range(1, 6);
-                    TuiSongManager.ins.ShowSPPanle((int)shareType);
+                    int shareType = Random.Range(1, 6);
+                    TuiSongManager.ins.ShowSPPanle(shareType);
                 }
             }
 
@@ -61,16 +61,16 @@ public class PanelManager : MonoBehaviour
         {
             if (Random.value < 0.1f)
             {
-                float shareType = Random.Range(1, 6);
-                TuiSongManager.ins.ShowSPPanle((int)shareType);
+                int shareType = Random.Range(1, 6);
+                TuiSongManager.ins.ShowSPPanle(shareType);
                 num = 1;
             }
             else
             {
                 if(num %3 == 0)
                 {
-                    float shareType = Random.Range(1, 6);
-                    TuiSongManager.ins.ShowSPPanle((int)shareType);
+                    int shareType = Random.Range(1, 6);
+                    TuiSongManager.ins.ShowSPPanle(shareType);
                     num = 1;
                 }
                 num++;
